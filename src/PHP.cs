@@ -114,6 +114,7 @@ namespace PHPPlugin
                         break;
                     case LpSdk.Enum.VariableType.List:
                         jdata[setVarInfo[j].VariableName] = new LitJson.JsonData();
+                        jdata[setVarInfo[j].VariableName].SetJsonType(LitJson.JsonType.Array);
                         foreach (string vss in setVarInfo[j].VariableList) jdata[setVarInfo[j].VariableName].Add(vss);
                         break;
                 }

@@ -20,6 +20,15 @@ namespace PHPPlugin.Tests
         IActionPlugin plugin = new PHP();
 
         /// <summary>
+        /// xunit的AppDomain在Mono下的BaseDirectory末尾没有分隔符，宿主的有：补上，使Plugins和RunTime位于测试程序集旁
+        /// </summary>
+        static PHPTests()
+        {
+            var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+            if (!setup.ApplicationBase.EndsWith("/")) setup.ApplicationBase += "/";
+        }
+
+        /// <summary>
         /// 把脚本放入程序目录的Plugins文件夹
         /// </summary>
         static void WritePlugin(string name, string code)
@@ -78,6 +87,62 @@ namespace PHPPlugin.Tests
             lb.SelectedItem = "a";
             Click(ui.Controls["btnRemove"]);
             Assert.Equal("{\"FileName\":\"first\",\"VarList\":[\"b\",\"c\"],\"FileType\":0}", action.PluginTag);
+        }
+
+        /// <summary>
+        /// 以脚本名和变量名生成插件配置
+        /// </summary>
+        static PluginAction Action(string fileName, params string[] varList)
+        {
+            return new PluginAction { PluginTag = LitJson.JsonMapper.ToJson(new Config { FileName = fileName, VarList = varList.ToList() }) };
+        }
+
+        [Fact]
+        public void DoActionRunsScriptAndWritesBackVariables()
+        {
+            WritePlugin("job", "<?php $vars['t'] .= gettype($vars['e']); $vars['n'] += 1; $vars['l'][] = 'c'; $vars['ro'] = 'x'; $vars['other'] = 'y';");
+            var vars = new List<VariableInfo>
+            {
+                new VariableInfo { VariableName = "t", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "文本" },
+                new VariableInfo { VariableName = "n", VariableType = LpSdk.Enum.VariableType.Event, VariableInt = 41 },
+                new VariableInfo { VariableName = "l", VariableType = LpSdk.Enum.VariableType.List, VariableList = { "a", "b" } },
+                new VariableInfo { VariableName = "e", VariableType = LpSdk.Enum.VariableType.List },
+                new VariableInfo { VariableName = "ro", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "r", ReadOnly = true },
+                new VariableInfo { VariableName = "unsent", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "u" },
+            };
+            Assert.Equal("PHP插件:job执行成功！", plugin.DoAction(null, vars, Action("job", "t", "n", "l", "e", "ro")));
+            Assert.Equal("文本array", vars[0].VariableStr);
+            Assert.Equal(42, vars[1].VariableInt);
+            Assert.Equal(new[] { "a", "b", "c" }, vars[2].VariableList);
+            Assert.Empty(vars[3].VariableList);
+            Assert.Equal("r", vars[4].VariableStr);
+            Assert.Equal("u", vars[5].VariableStr);
+        }
+
+        [Fact]
+        public void LongJsonGoesThroughDeletedTempFile()
+        {
+            WritePlugin("long", "<?php $vars['t'] = $argv[2]; $vars['n'] = strlen($vars['long']);");
+            var vars = new List<VariableInfo>
+            {
+                new VariableInfo { VariableName = "long", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = new string('长', 12000) },
+                new VariableInfo { VariableName = "t", VariableType = LpSdk.Enum.VariableType.Text },
+                new VariableInfo { VariableName = "n", VariableType = LpSdk.Enum.VariableType.Event },
+            };
+            plugin.DoAction(null, vars, Action("long", "long"));
+            Assert.StartsWith(Path.GetTempPath(), vars[1].VariableStr);
+            Assert.False(File.Exists(vars[1].VariableStr));
+            Assert.Equal(36000, vars[2].VariableInt);
+        }
+
+        [Fact]
+        public void DoActionErrorsCarryScriptOutput()
+        {
+            WritePlugin("noise", "<?php echo 'oops';");
+            WritePlugin("number", "<?php $vars['t'] = 5;");
+            var vars = new List<VariableInfo> { new VariableInfo { VariableName = "t", VariableType = LpSdk.Enum.VariableType.Text } };
+            Assert.StartsWith("oops{", Assert.Throws<Exception>(() => plugin.DoAction(null, vars, Action("noise", "t"))).Message);
+            Assert.Equal("{\"t\":5}", Assert.Throws<Exception>(() => plugin.DoAction(null, vars, Action("number", "t"))).Message);
         }
     }
 }
