@@ -28,7 +28,6 @@ namespace PHPPlugin.Example
             IActionPlugin plugin = new PHP();
             var vars = JsonMapper.ToObject<List<VariableInfo>>(File.ReadAllText(args[1]));
             var action = new PluginAction { PluginTag = File.Exists(args[2]) ? File.ReadAllText(args[2]) : "" };
-            string check;
             if (args[0] == "edit")
             {
                 Console.WriteLine("PluginName: " + plugin.PluginName);
@@ -39,12 +38,10 @@ namespace PHPPlugin.Example
                 form.Controls.Add(ui);
                 Application.Run(form);
                 File.WriteAllText(args[2], action.PluginTag);
-                check = plugin.CheckAction(vars, action);
-                Console.WriteLine("CheckAction: " + (check ?? "null"));
-                return 0;
             }
-            check = plugin.CheckAction(vars, action);
+            string check = plugin.CheckAction(vars, action);
             Console.WriteLine("CheckAction: " + (check ?? "null"));
+            if (args[0] == "edit") return 0;
             if (check != null) return 1;
             try
             {

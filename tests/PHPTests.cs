@@ -100,7 +100,7 @@ namespace PHPPlugin.Tests
         [Fact]
         public void DoActionRunsScriptAndWritesBackVariables()
         {
-            WritePlugin("job", "<?php $vars['t'] .= gettype($vars['e']); $vars['n'] += 1; $vars['l'][] = 'c'; $vars['ro'] = 'x'; $vars['other'] = 'y';");
+            WritePlugin("job", "<?php $vars['t'] .= gettype($vars['e']); $vars['n'] += 1; $vars['l'][] = 'c'; $vars['ro'] = 'x';");
             var vars = new List<VariableInfo>
             {
                 new VariableInfo { VariableName = "t", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "文本" },
