@@ -44,7 +44,8 @@ namespace PHPPlugin
         /// </summary>
         void SaveConfig()
         {
-            config.FileName = cbPluginName.SelectedItem.ToString();
+            // With no script listed, or the saved one gone, nothing is selected and the saved name is kept.
+            if (cbPluginName.SelectedItem != null) config.FileName = cbPluginName.SelectedItem.ToString();
             config.VarList.Clear(); 
             foreach (var vs in lbVarList.Items)
             {

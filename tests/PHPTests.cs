@@ -87,6 +87,10 @@ namespace PHPPlugin.Tests
             lb.SelectedItem = "a";
             Click(ui.Controls["btnRemove"]);
             Assert.Equal("{\"FileName\":\"first\",\"VarList\":[\"b\",\"c\"],\"FileType\":0}", action.PluginTag);
+
+            var gone = new PluginAction { PluginTag = "{\"FileName\":\"gone\",\"VarList\":[\"a\"],\"FileType\":0}" };
+            Click(plugin.CreateUI(gone).Controls["select1"]);
+            Assert.Equal("{\"FileName\":\"gone\",\"VarList\":[\"a\",\"b\",\"c\"],\"FileType\":0}", gone.PluginTag);
         }
 
         /// <summary>
