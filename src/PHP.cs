@@ -69,7 +69,6 @@ namespace PHPPlugin
         string IActionPlugin.DoAction(IDocument doc, List<VariableInfo> varInfo, PluginAction plugin)
         {
             Config cfg = LitJson.JsonMapper.ToObject<Config>(plugin.PluginTag);
-            StringBuilder sb = new StringBuilder();
 
             //查找插件所需变量
             List<VariableInfo> setVarInfo = new List<VariableInfo>();

@@ -64,7 +64,6 @@ namespace PHPPlugin
         /// </summary>
         void LoadPHPFilesList()
         {
-            string[] fds = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins\\", "*.php");
             cbPluginName.Items.Clear();
             
             foreach (string fd in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins\\", "*.php"))
