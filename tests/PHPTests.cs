@@ -104,7 +104,7 @@ namespace PHPPlugin.Tests
         [Fact]
         public void DoActionRunsScriptAndWritesBackVariables()
         {
-            WritePlugin("job", "<?php $vars['t'] .= gettype($vars['e']); $vars['n'] += 1; $vars['l'][] = 'c'; $vars['ro'] = 'x';");
+            WritePlugin("update", "<?php $vars['t'] .= gettype($vars['e']); $vars['n'] += 1; $vars['l'][] = 'c'; $vars['ro'] = 'x';");
             var vars = new List<VariableInfo>
             {
                 new VariableInfo { VariableName = "t", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "文本" },
@@ -114,7 +114,7 @@ namespace PHPPlugin.Tests
                 new VariableInfo { VariableName = "ro", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "r", ReadOnly = true },
                 new VariableInfo { VariableName = "unsent", VariableType = LpSdk.Enum.VariableType.Text, VariableStr = "u" },
             };
-            Assert.Equal("PHP插件:job执行成功！", plugin.DoAction(null, vars, Action("job", "t", "n", "l", "e", "ro")));
+            Assert.Equal("PHP插件:update执行成功！", plugin.DoAction(null, vars, Action("update", "t", "n", "l", "e", "ro")));
             Assert.Equal("文本array", vars[0].VariableStr);
             Assert.Equal(42, vars[1].VariableInt);
             Assert.Equal(new[] { "a", "b", "c" }, vars[2].VariableList);
